@@ -57,7 +57,7 @@ namespace TandemRadio.Control
             CustomButton2.Click += button3_Click;                               // Custom button 2  
             ContentExpandedInfo.Visibility = System.Windows.Visibility.Hidden; // Details in hide
 
-            Height = ActualHeight - ContentExpandedInfo.Height;                 // Set correct height
+            Height = Height - ContentExpandedInfo.Height;                       // Set correct height
 
             // The markup gives ContentExpandedInfo no text, so this always hides the button here;
             // the expandedInfo constructor shows it again.
@@ -69,7 +69,7 @@ namespace TandemRadio.Control
             // This always holds here, because the progress bar was hidden a few lines above.
             if (ProgressBar.Visibility == Visibility.Hidden)
             {   // If no progress does not exist
-                Height = ActualHeight - ProgressBar.ActualHeight; // Reduce height
+                Height = Height - ProgressBar.ActualHeight; // Reduce height
             }
             // Must come before ContentExpandedInfo.Height is set to 0, or ExpandHeight would store
             // 0 and Show Details would add nothing.
@@ -77,7 +77,7 @@ namespace TandemRadio.Control
             ProgressBar.Height = 0;                                         // Progress bar hide
             ContentExpandedInfo.Height = 0;                                 // Details hide
             ContentExpandedInfo.Visibility = System.Windows.Visibility.Hidden; // Details hide
-            Height = ActualHeight - ContentExpandedInfo.ActualHeight;           // Set correct Height
+            Height = Height - ContentExpandedInfo.ActualHeight;                 // Set correct Height
             // Both custom buttons start hidden; callers make them visible and set their content.
             // Both close the dialog only when AutoClose is true.
             CustomButton1.Visibility = System.Windows.Visibility.Hidden;         // Custom Button hide
