@@ -233,10 +233,9 @@ namespace Un4seen.Bass
             Channel channel = Find(handle);
             if (channel == null)
                 return -1;
-            long received = Interlocked.Read(ref channel.received);
             if (mode == BASSStreamFilePosition.BASS_FILEPOS_END && channel.length >= 0)
                 return channel.length;
-            return received;
+            return Interlocked.Read(ref channel.received);
         }
 
         public static long BASS_ChannelGetLength(int handle, BASSMode mode)
