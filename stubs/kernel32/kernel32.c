@@ -115,16 +115,15 @@ static void list_add(list_t *l, const char *name, int n)
 
 int GetPrivateProfileString(const char *section, const char *key, const char *def, char *buf, int size, const char *path)
 {
-    char *text = read_file(path);
-    const char *p = text, *line, *name, *value = def ? def : "";
+    char *text;
+    const char *p, *line, *name, *value = def ? def : "";
     int n, name_len, value_len = (int)strlen(value), in_section = 0, count;
     list_t list = { buf, size, 0, 0 };
 
     if (size < 2)
-    {
-        free(text);
         return 0;
-    }
+    text = read_file(path);
+    p = text;
     while ((line = next_line(&p, &n)))
     {
         const char *v;
