@@ -68,7 +68,7 @@ namespace TandemRadio
             // This check is case-sensitive, unlike the OrdinalIgnoreCase check in the constructor.
             if (blur == "true")
             {
-                RefreshFrame(0); // apply the backdrop frame style once the window handle exists
+                RefreshFrame(3); // apply the blurred (acrylic) backdrop once the window handle exists
                 isblur.IsChecked = true;
             }
             else
