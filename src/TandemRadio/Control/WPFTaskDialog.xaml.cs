@@ -304,7 +304,10 @@ namespace TandemRadio.Control
                     ProgressBar.Height = 0;                                 // Set progress bar minimized
                     percentLabel.Height = 0;                                // Set progress bar hidden
                 }
-                this.Height = ActualHeight - ContentExpandedInfo.ActualHeight; // Set correct Height
+                else
+                {
+                    this.Height = ActualHeight - ContentExpandedInfo.ActualHeight; // Set correct Height
+                }
                 textBlock.Text = ShowDetails;                               // Change text
             }
         }
