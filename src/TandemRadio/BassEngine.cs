@@ -185,8 +185,12 @@ namespace TandemRadio
                 Un4seen.Bass.Bass.BASS_GetInfo(info); // get device info
                 Debug.WriteLine(info.ToString());
                 var plugin = Un4seen.Bass.Bass.BASS_PluginGetInfo(pluginHandle);
-                foreach (var format in plugin.formats)
-                    Debug.WriteLine("Type={0}, Name={1}, Exts={2}", format.ctype, format.name, format.exts);
+                // A plugin that could not be loaded has handle 0 and no info.
+                if (plugin != null)
+                {
+                    foreach (var format in plugin.formats)
+                        Debug.WriteLine("Type={0}, Name={1}, Exts={2}", format.ctype, format.name, format.exts);
+                }
             }
             else
             {
@@ -398,8 +402,9 @@ namespace TandemRadio
             {
                 if (_fs == null)
                 {
-                    // A relative name resolves against the current working directory.
-                    _fs = System.IO.File.OpenWrite(RecordFileName); // open the recordfile
+                    // A relative name resolves against the current working directory. An existing
+                    // file is truncated, so no old bytes stay after the new recording.
+                    _fs = System.IO.File.Create(RecordFileName); // open the recordfile
                 }
 
                 // BASS passes a null buffer when the download has finished, which ends the file.
