@@ -109,9 +109,9 @@ namespace TandemRadio
         /// </summary>
         public void Play()
         {
-            if (CanPlay)
+            // A channel that fails to play keeps the stopped state, so Play stays enabled.
+            if (CanPlay && PlayCurrentStream())
             {
-                PlayCurrentStream();
                 IsPaused = false;
 
                 CanPause = true;
@@ -217,8 +217,8 @@ namespace TandemRadio
         /// <summary>
         /// Plays the currently opened stream with a volume fade-in.
         /// </summary>
-        /// <returns></returns>
-        private void PlayCurrentStream()
+        /// <returns>True if the channel started playing, otherwise false.</returns>
+        private bool PlayCurrentStream()
         {
             // Starts from silence so the slide below fades in. The sleep blocks the caller for 500
             // ms.
@@ -233,12 +233,13 @@ namespace TandemRadio
                 Un4seen.Bass.Bass.BASS_ChannelGetInfo(ActiveStreamHandle, channelInfo);
                 // The buffer poll starts only after playback has actually begun.
                 streamTimer.Start();
-                Un4seen.Bass.Bass.BASS_ChannelSetAttribute(stream, BASSAttribute.BASS_ATTRIB_VOL, Volume);
+                return true;
             }
             else
             {
-                // Failure is only logged. No state is rolled back here.
+                // Failure is logged and returned, so Play leaves the state unchanged.
                 Debug.WriteLine("Error={0}", Un4seen.Bass.Bass.BASS_ErrorGetCode());
+                return false;
             }
         }
 
