@@ -119,7 +119,7 @@ namespace Ini
         {
             StringBuilder temp = new StringBuilder(255);
             // Values longer than 254 characters come back cut short; a missing key returns "".
-            int i = GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
+            GetPrivateProfileString(Section, Key, "", temp, 255, this.path);
             return temp.ToString();
 
         }
