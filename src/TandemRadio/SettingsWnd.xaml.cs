@@ -36,20 +36,20 @@ namespace TandemRadio
         private void RefreshFrame(int mode)
         {
             // Needs a window handle, so this only works once the window is loaded.
-            var h = new WindowInteropHelper(this).Handle;
-            var h2 = HwndSource.FromHwnd(h);
+            var handle = new WindowInteropHelper(this).Handle;
+            var hwndSource = HwndSource.FromHwnd(handle);
             // A transparent composition background lets the system backdrop show through the
             // client area.
-            h2.CompositionTarget.BackgroundColor = Color.FromArgb(0, 0, 0, 0);
-            SystemBackdropTypes.ParameterTypes.MARGINS VgMargins = new SystemBackdropTypes.ParameterTypes.MARGINS();
+            hwndSource.CompositionTarget.BackgroundColor = Color.FromArgb(0, 0, 0, 0);
+            SystemBackdropTypes.ParameterTypes.MARGINS margins = new SystemBackdropTypes.ParameterTypes.MARGINS();
             // Margins of -1 extend the frame over the whole client area.
-            VgMargins.cxLeftWidth = -1;
-            VgMargins.cxRightWidth = -1;
-            VgMargins.cyTopHeight = -1;
-            VgMargins.cyBottomHeight = -1;
+            margins.cxLeftWidth = -1;
+            margins.cxRightWidth = -1;
+            margins.cyTopHeight = -1;
+            margins.cyBottomHeight = -1;
 
             SystemBackdropTypes.Methods.SetWindowAttribute(new WindowInteropHelper(this).Handle, SystemBackdropTypes.ParameterTypes.DWMWINDOWATTRIBUTE.DWMWA_SYSTEMBACKDROP_TYPE, mode);
-            SystemBackdropTypes.Methods.ExtendFrame(h2.Handle, VgMargins);
+            SystemBackdropTypes.Methods.ExtendFrame(hwndSource.Handle, margins);
         }
 
         private void istray_Checked(object sender, RoutedEventArgs e)
@@ -163,8 +163,7 @@ namespace TandemRadio
             byte R = Convert.ToByte(hexaColor.Substring(1, 2), 16);
             byte G = Convert.ToByte(hexaColor.Substring(3, 2), 16);
             byte B = Convert.ToByte(hexaColor.Substring(5, 2), 16);
-            SolidColorBrush scb = new SolidColorBrush(Color.FromArgb(255, R, G, B));
-            return scb;
+            return new SolidColorBrush(Color.FromArgb(255, R, G, B));
         }
 
         private void button1_Click(object sender, RoutedEventArgs e)
@@ -204,7 +203,7 @@ namespace TandemRadio
 
         private void resetFldrBt_Click(object sender, RoutedEventArgs e)
         {
-            recPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic) + "\\TandemRadio";
+            recPath.Text = RecordPath;
             ini.IniWriteValue("Settings", "DestinationPath", recPath.Text);
         }
 
