@@ -53,8 +53,8 @@ namespace TandemRadio.Control
             ProgressBar.Visibility = System.Windows.Visibility.Hidden;           // ProgressBar invisible at start
             cancelButton.Visibility = System.Windows.Visibility.Visible;         // Cancel Visible
             cancelButton.Click += close_Click;                                  // Cancel click 
-            CustomButton1.Click += button3_Click;                               // Custom button 1 
-            CustomButton2.Click += button3_Click;                               // Custom button 2  
+            CustomButton1.Click += CustomButton_Click;                          // Custom button 1 
+            CustomButton2.Click += CustomButton_Click;                          // Custom button 2  
             ContentExpandedInfo.Visibility = System.Windows.Visibility.Hidden; // Details in hide
 
             Height = Height - ContentExpandedInfo.Height;                       // Set correct height
@@ -174,64 +174,64 @@ namespace TandemRadio.Control
                     stackPanel1.Background = (LinearGradientBrush)FindResource("OKBg");
                     break;
                 case Icons.SecurityWarning:             // Security Warning
-                    var bi2 = new BitmapImage();
-                    bi2.BeginInit();
-                    bi2.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/warningIcon.png", UriKind.Absolute);
-                    bi2.EndInit();
-                    MainIcon.Source = bi2;
+                    bi = new BitmapImage();
+                    bi.BeginInit();
+                    bi.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/warningIcon.png", UriKind.Absolute);
+                    bi.EndInit();
+                    MainIcon.Source = bi;
                     stackPanel1.Background = (LinearGradientBrush)FindResource("WarningBg");
                     // Only some cases set the heading colour, so calling MainImage again keeps
                     // Black from SecurityWarning unless the new case resets it.
                     MainInstruction.Foreground = Brushes.Black;
                     break;
                 case Icons.SecurityError:               // Security Error
-                    var bi3 = new BitmapImage();
-                    bi3.BeginInit();
-                    bi3.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/errorIcon.png", UriKind.Absolute);
-                    bi3.EndInit();
-                    MainIcon.Source = bi3;
+                    bi = new BitmapImage();
+                    bi.BeginInit();
+                    bi.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/errorIcon.png", UriKind.Absolute);
+                    bi.EndInit();
+                    MainIcon.Source = bi;
                     stackPanel1.Background = (LinearGradientBrush)FindResource("ErrorBg");
                     break;
                 case Icons.SecurityShield:              // Shield Security
-                    var bi4 = new BitmapImage();
-                    bi4.BeginInit();
-                    bi4.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/shield-32.png", UriKind.Absolute);
-                    bi4.EndInit();
-                    MainIcon.Source = bi4;
+                    bi = new BitmapImage();
+                    bi.BeginInit();
+                    bi.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/shield-32.png", UriKind.Absolute);
+                    bi.EndInit();
+                    MainIcon.Source = bi;
                     stackPanel1.Background = Brushes.White;
                     MainInstruction.Foreground = Brushes.MediumBlue;
                     break;
                 case Icons.SecurityShieldBlue:          // Shield Blue Security
-                    var bi5 = new BitmapImage();
-                    bi5.BeginInit();
-                    bi5.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/shield-32.png", UriKind.Absolute);
-                    bi5.EndInit();
-                    MainIcon.Source = bi5;
+                    bi = new BitmapImage();
+                    bi.BeginInit();
+                    bi.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/shield-32.png", UriKind.Absolute);
+                    bi.EndInit();
+                    MainIcon.Source = bi;
                     stackPanel1.Background = (LinearGradientBrush)FindResource("BlueBg");
                     break;
                 case Icons.SecurityShieldGray:          // Shield Gray Security
-                    var bi6 = new BitmapImage();
-                    bi6.BeginInit();
-                    bi6.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/shield-32.png", UriKind.Absolute);
-                    bi6.EndInit();
-                    MainIcon.Source = bi6;
+                    bi = new BitmapImage();
+                    bi.BeginInit();
+                    bi.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/shield-32.png", UriKind.Absolute);
+                    bi.EndInit();
+                    MainIcon.Source = bi;
                     stackPanel1.Background = (LinearGradientBrush)FindResource("GrayBg");
 
                     break;
                 case Icons.ShieldQuestion:              // Shield Question
-                    var bi7 = new BitmapImage();
-                    bi7.BeginInit();
-                    bi7.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/questionIcon.png", UriKind.Absolute);
-                    bi7.EndInit();
-                    MainIcon.Source = bi7;
+                    bi = new BitmapImage();
+                    bi.BeginInit();
+                    bi.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/questionIcon.png", UriKind.Absolute);
+                    bi.EndInit();
+                    MainIcon.Source = bi;
                     stackPanel1.Background = (LinearGradientBrush)FindResource("BlueBg");
                     break;
                 case Icons.URLIcon:         // Security URL
-                    var bi10 = new BitmapImage();
-                    bi10.BeginInit();
-                    bi10.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/URLAdd32.png", UriKind.Absolute);
-                    bi10.EndInit();
-                    MainIcon.Source = bi10;
+                    bi = new BitmapImage();
+                    bi.BeginInit();
+                    bi.UriSource = new Uri("pack://application:,,,/Control/TaskDialogImages/URLAdd32.png", UriKind.Absolute);
+                    bi.EndInit();
+                    MainIcon.Source = bi;
                     stackPanel1.Background = (LinearGradientBrush)FindResource("GrayBg");
                     break;
             }
@@ -240,11 +240,11 @@ namespace TandemRadio.Control
         //
         // Events
         //
-        public void button3_Click(object sender, RoutedEventArgs e)
+        public void CustomButton_Click(object sender, RoutedEventArgs e)
         {
             if (AutoClose)
             {
-                // Button button1
+                // Custom button
                 this.Close();
             }
 
