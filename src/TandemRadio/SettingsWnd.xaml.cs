@@ -48,7 +48,7 @@ namespace TandemRadio
             margins.cyTopHeight = -1;
             margins.cyBottomHeight = -1;
 
-            SystemBackdropTypes.Methods.SetWindowAttribute(new WindowInteropHelper(this).Handle, SystemBackdropTypes.ParameterTypes.DWMWINDOWATTRIBUTE.DWMWA_SYSTEMBACKDROP_TYPE, mode);
+            SystemBackdropTypes.Methods.SetWindowAttribute(handle, SystemBackdropTypes.ParameterTypes.DWMWINDOWATTRIBUTE.DWMWA_SYSTEMBACKDROP_TYPE, mode);
             SystemBackdropTypes.Methods.ExtendFrame(hwndSource.Handle, margins);
         }
 
